@@ -1,0 +1,6 @@
+namespace SalaahTimes.Extensions
+{
+    static class Extensions
+    {
+    }
+}
