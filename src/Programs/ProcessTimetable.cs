@@ -35,6 +35,7 @@ namespace SalaahTimes.AppCode
                 xmlReaderSettings.DtdProcessing = DtdProcessing.Parse;
                 xmlReaderSettings.ValidationType = ValidationType.DTD;
                 xmlTextReader = new XmlTextReader(new System.IO.StringReader(prayers.ToString()));
+                xmlTextReader.XmlResolver = new XmlUrlResolver();
                 xmlValidatingReader = XmlReader.Create(xmlTextReader, xmlReaderSettings);
                 XDocument xDocument = XDocument.Load(xmlValidatingReader);
             }

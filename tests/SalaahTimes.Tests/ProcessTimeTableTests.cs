@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Xml;
+using System.Xml.Linq;
 using SalaahTimes.AppCode;
 using SalaahTimes.AppCode.Serialised;
 using Xunit;
@@ -43,6 +47,41 @@ namespace SalaahTimes.Tests
             Assert.False(timeTable.NotFound);
             Assert.Equal(new DateTime(2026, 12, 10), process.GetDay(timeTable, time).Date);
             Assert.Null(process.GetDay(timeTable, time.AddDays(1)));
+        }
+
+        private static XDocument Times(params object[] days)
+        {
+            var attributes = new List<XAttribute>();
+            foreach (string name in new[] { "Day", "Date", "Month", "Year", "MonthH", "YearH", "Masjid", "Street",
+                "Locality", "Town", "PostCode", "Country", "Telephone", "Frequency", "Website" })
+            {
+                attributes.Add(new XAttribute(name, ""));
+            }
+            return new XDocument(new XDocumentType("Times", null, "Prayers.dtd", null), new XElement("Times", attributes, days));
+        }
+
+        [Fact]
+        public void ValidatesTheDisplayedDaysAgainstPrayersDtd()
+        {
+            var process = new ProcessTimeTable();
+            MethodInfo validateXml = typeof(ProcessTimeTable).GetMethod("ValidateXml", BindingFlags.NonPublic | BindingFlags.Instance);
+            // with no base address the program finds Prayers.dtd in its working folder, beside the exe
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            XDocument prayers = Times(
+                new XElement("Day", new XAttribute("Date", "Today"), new XAttribute("Hijri", "-"), new XAttribute("Tooltip", "Thu 10 Dec 2026 (-)"),
+                    new XElement("Prayer", new XAttribute("Name", "Fajr"), new XAttribute("Id", 0), new XAttribute("StartSameAsJamat", "Yes"),
+                        new XElement("Start", "06:10"), new XElement("Jamat", "06:10")),
+                    new XElement("Prayer", new XAttribute("Name", "Sunrise"), new XAttribute("Id", 1), new XElement("Start", "07:55"))),
+                new XElement("Error", new XAttribute("Date", "Tomorrow"), new XAttribute("Tooltip", "Fri 11 Dec 2026"), new XAttribute("Text", "Timetable not found.")));
+
+            validateXml.Invoke(process, new object[] { prayers });
+            XmlDocument bound = process.BindXml(prayers);
+            Assert.IsType<XmlAttribute>(bound.SelectSingleNode("/Times/Day/Prayer[2]/@Id"));
+
+            XDocument noStart = Times(new XElement("Day", new XAttribute("Date", "Today"), new XAttribute("Hijri", "-"), new XAttribute("Tooltip", "-"),
+                new XElement("Prayer", new XAttribute("Name", "Fajr"), new XAttribute("Id", 0))));
+            var error = Assert.Throws<TargetInvocationException>(() => validateXml.Invoke(process, new object[] { noStart }));
+            Assert.Contains("Prayer", error.InnerException.Message);
         }
     }
 }
