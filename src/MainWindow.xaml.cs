@@ -154,6 +154,7 @@ namespace SalaahTimes
 
 			this.SetPosition();
 			this.HideControls();
+			this.SetDaySelectorVisibility(this.IsDaySelectorVisible);
 
 			this.Date = this.Time.Date;
 
@@ -439,6 +440,7 @@ namespace SalaahTimes
 		private void MyRoot_MouseLeave(object sender, MouseEventArgs e)
 		{
 			this.HideControls();
+			this.SetDaySelectorVisibility(this.IsDaySelectorVisible);
 		}
 
 		private void MyRoot_Closing(object sender, CancelEventArgs e)
@@ -452,6 +454,7 @@ namespace SalaahTimes
 		private void lblDay_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
 			this.IsDaySelectorVisible = !IsDaySelectorVisible;
+			this.SetDaySelectorVisibility(this.IsDaySelectorVisible);
 		}
 
 		private void lblDate_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
