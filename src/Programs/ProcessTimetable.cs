@@ -127,7 +127,7 @@ namespace SalaahTimes.AppCode
                 {
                     timetable = TryAddTimeTableNotFound(masjid, date);
                     MainWindow.Instance.JustReload(date);
-                    return CreateDay(MainWindow.Instance.GetMasjid(), ref days, date, ref displaidEvents, ref eventNum);
+                    return CreateDay(MainWindow.Instance.GetMasjid(), ref days, date, ref displaidEvents, ref eventNum, isYesterdayEsha);
                 }
                 else if (timetable.NotFound)
                 {
