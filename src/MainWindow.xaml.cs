@@ -539,10 +539,10 @@ namespace SalaahTimes
 		private void lblDaySelector_MouseDown(object sender, MouseButtonEventArgs e)
 		{
 			var dayChange = Convert.ToInt32(((Label)sender).Tag.ToString());
-			var date = this.Time.AddDays(dayChange);
+			var date = this.Time.Date.AddDays(dayChange);
 			if (this.Date == date)
 			{
-				this.Date = this.Time;
+				this.Date = this.Time.Date;
 			}
 			else
 			{
