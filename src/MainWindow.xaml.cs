@@ -312,7 +312,7 @@ namespace SalaahTimes
 		private void CheckIfYesterdayEsha(List<Event> events, DateTime time)
 		{
 			var eshaYesterday = events.FirstOrDefault();
-			this.IsYesterdayEsha = eshaYesterday.Type == AppCode.Enums.EventTypes.Esha && this.CurrentEvent != null && eshaYesterday == this.CurrentEvent;
+			this.IsYesterdayEsha = eshaYesterday != null && eshaYesterday.Type == AppCode.Enums.EventTypes.Esha && this.CurrentEvent != null && eshaYesterday == this.CurrentEvent;
 			LogIt("Esha Yesterday: " + eshaYesterday + " " + this.IsYesterdayEsha);
 		}
 
