@@ -440,7 +440,6 @@ namespace SalaahTimes
 		private void MyRoot_MouseLeave(object sender, MouseEventArgs e)
 		{
 			this.HideControls();
-			this.SetDaySelectorVisibility(this.IsDaySelectorVisible);
 		}
 
 		private void MyRoot_Closing(object sender, CancelEventArgs e)
