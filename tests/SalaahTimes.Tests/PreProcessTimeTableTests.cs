@@ -68,23 +68,6 @@ namespace SalaahTimes.Tests
         }
 
         [Fact]
-        public void KeepsEachMonthOfAMasjidUnderItsId()
-        {
-            var preProcess = new PreProcessTimeTable();
-            var masjids = new Dictionary<string, Masjid>();
-            foreach (string month in new[] { "November", "December" })
-            {
-                string path = WriteTimeTable(@"masjidId=""M1""", month, Day(30, @"<start hour=""17"" minute=""30"" />"));
-                preProcess.PreProcessPrayers(preProcess.LoadAndValidateTimeTableXml(path), ref masjids);
-            }
-
-            Masjid masjid = Assert.Single(masjids.Values);
-            Assert.Equal("M1", masjid.MasjidId);
-            Assert.True(masjid.TimeTables[new MonthYear(2026, 11).ToString()].Days.ContainsKey(new DateTime(2026, 11, 30)));
-            Assert.True(masjid.TimeTables[new MonthYear(2026, 12).ToString()].Days.ContainsKey(new DateTime(2026, 12, 30)));
-        }
-
-        [Fact]
         public void RejectsAMissingOrInvalidFile()
         {
             var preProcess = new PreProcessTimeTable();

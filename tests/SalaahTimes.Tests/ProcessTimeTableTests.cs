@@ -43,7 +43,10 @@ namespace SalaahTimes.Tests
             preProcess.PreProcessPrayers(preProcess.LoadAndValidateTimeTableXml(
                 PreProcessTimeTableTests.WriteTimeTable(@"masjidId=""M1""", "December", day)), ref masjids);
 
-            Assert.Same(timeTable, process.GetTimetable(masjids["M1"], time));
+            Masjid masjid = Assert.Single(masjids.Values);
+            Assert.Equal("M1", masjid.MasjidId);
+            Assert.True(masjid.TimeTables[new MonthYear(2026, 11).ToString()].Days.ContainsKey(new DateTime(2026, 11, 10)));
+            Assert.Same(timeTable, process.GetTimetable(masjid, time));
             Assert.False(timeTable.NotFound);
             Assert.Equal(new DateTime(2026, 12, 10), process.GetDay(timeTable, time).Date);
             Assert.Null(process.GetDay(timeTable, time.AddDays(1)));
