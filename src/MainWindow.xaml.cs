@@ -615,11 +615,11 @@ namespace SalaahTimes
 			else
 			{
 				this.Duration[i] = str;
-				var s = arriveNow ? "Now" : eventStart.Name + " Start";
-				var s2 = stillHereStart ? "Now" : eventStart.Name + " Jamat";
+				var s = arriveNow ? "Now" : eventStart?.Name + " Start";
+				var s2 = stillHereStart ? "Now" : eventStart?.Name + " Jamat";
 				var s3 = eventClck.Name + (isJamat && eventClck.Jamat.HasValue ? " Jamat" : " End");
 
-				this.DurationInfo[i] = string.Format(
+				this.DurationInfo[i] = eventStart == null ? null : string.Format(
 					"From " + s + " to " + s3 +
 					" | " +
 					"From " + s2 + " to " + s3);
