@@ -563,6 +563,7 @@ namespace SalaahTimes
 
 		private void CopyTimes(object sender, MouseButtonEventArgs e)
 		{
+			if (this.CurrentDay == null) return;
 			var events = this.CurrentDay.Events.Select(x => x.Value);
 			var times = ((sender as TextBlock).Name == "tbStart"
 				? events.Select(x => x.StartString)
