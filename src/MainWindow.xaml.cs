@@ -70,7 +70,7 @@ namespace SalaahTimes
 		public String MasjidId { get; set; }
 		public Day CurrentDay { get; set; }
 		public Day Today { get; set; }
-		public List<Event> DisplaidEvents { get; set; }
+		public List<Event> DisplayedEvents { get; set; }
 		public Event CurrentEvent { get; set; }
 
 		private bool _IsYesterdayEsha;
@@ -251,7 +251,7 @@ namespace SalaahTimes
 					var events = new List<Event>();
 					var masjids = processTimeTable.Refresh(Masjids, MasjidId, Date, ref day, ref events);
 					CurrentDay = day;
-					DisplaidEvents = events;
+					DisplayedEvents = events;
 					this.ApplyPrayer();
 					this.BindXml(masjids);
 
@@ -297,7 +297,7 @@ namespace SalaahTimes
 		{
 			if (day != null)
 			{
-				var events = this.DisplaidEvents == null ? day.Events.Values.ToList() : this.DisplaidEvents;
+				var events = this.DisplayedEvents == null ? day.Events.Values.ToList() : this.DisplayedEvents;
 				this.CurrentEvent = events
 					.OrderByDescending(te => te.Start)
 					.FirstOrDefault(te => time >= te.Start);
@@ -584,9 +584,9 @@ namespace SalaahTimes
 			string str = "error";
 			var i = id;
 
-			var eventStart = this.DisplaidEvents.LastOrDefault(x => x.Id < id && x.IsPrayer);
-			var eventClck = this.DisplaidEvents.FirstOrDefault(x => x.Id >= id && x.IsPrayer);
-			var eventEnd = this.DisplaidEvents.FirstOrDefault(x => x.Id > eventClck.Id);
+			var eventStart = this.DisplayedEvents.LastOrDefault(x => x.Id < id && x.IsPrayer);
+			var eventClck = this.DisplayedEvents.FirstOrDefault(x => x.Id >= id && x.IsPrayer);
+			var eventEnd = this.DisplayedEvents.FirstOrDefault(x => x.Id > eventClck.Id);
 
 			bool arriveNow = false;
 			bool stillHereStart = false;

@@ -16,9 +16,9 @@ namespace SalaahTimes.AppCode
         }
 
         internal XDocument Refresh(Dictionary<string, Masjid> Masjids, string masjidId, DateTime date,
-            ref Day currentDay, ref List<Event> displaidEvents)
+            ref Day currentDay, ref List<Event> displayedEvents)
         {
-            XDocument prayerTimes = CreateEvents(date, ref currentDay, ref displaidEvents);
+            XDocument prayerTimes = CreateEvents(date, ref currentDay, ref displayedEvents);
 
             ValidateXml(prayerTimes);
 
@@ -62,14 +62,14 @@ namespace SalaahTimes.AppCode
 
         #region Create Tree
 
-        private XDocument CreateEvents(DateTime date, ref Day currentDay, ref List<Event> displaidEvents)
+        private XDocument CreateEvents(DateTime date, ref Day currentDay, ref List<Event> displayedEvents)
         {
             Masjid masjid = MainWindow.Instance.GetMasjid();
             List<XElement> xDays = new List<XElement>();
             int eventNum = 0;
-            CreateDay(masjid, ref xDays, date.AddDays(-1), ref displaidEvents, ref eventNum, true);
-            currentDay = CreateDay(masjid, ref xDays, date, ref displaidEvents, ref eventNum);
-            CreateDay(masjid, ref xDays, date.AddDays(1), ref displaidEvents, ref eventNum);
+            CreateDay(masjid, ref xDays, date.AddDays(-1), ref displayedEvents, ref eventNum, true);
+            currentDay = CreateDay(masjid, ref xDays, date, ref displayedEvents, ref eventNum);
+            CreateDay(masjid, ref xDays, date.AddDays(1), ref displayedEvents, ref eventNum);
 
             XDocument prayerTimes = new XDocument(
                 new XDocumentType("Times", null, "Prayers.dtd", null),
@@ -97,7 +97,7 @@ namespace SalaahTimes.AppCode
         }
 
         private Day CreateDay(Masjid masjid, ref List<XElement> days, DateTime date,
-            ref List<Event> displaidEvents, ref int eventNum, bool isYesterdayEsha = false)
+            ref List<Event> displayedEvents, ref int eventNum, bool isYesterdayEsha = false)
         {
             Day _day = null;
             XElement xDay = null;
@@ -113,7 +113,7 @@ namespace SalaahTimes.AppCode
                                     new XAttribute("Date", GetDateText(date)),
                                     new XAttribute("Hijri", "-"),
                                     new XAttribute("Tooltip", string.Format("{0} ({1})", GetDateText(date, true), "-")),
-                                    CreateEvents(_day.Events.Values.ToArray(), ref displaidEvents, ref eventNum, isYesterdayEsha)
+                                    CreateEvents(_day.Events.Values.ToArray(), ref displayedEvents, ref eventNum, isYesterdayEsha)
                                 );
                 }
                 else
@@ -127,7 +127,7 @@ namespace SalaahTimes.AppCode
                 {
                     timetable = TryAddTimeTableNotFound(masjid, date);
                     MainWindow.Instance.JustReload(date);
-                    return CreateDay(MainWindow.Instance.GetMasjid(), ref days, date, ref displaidEvents, ref eventNum, isYesterdayEsha);
+                    return CreateDay(MainWindow.Instance.GetMasjid(), ref days, date, ref displayedEvents, ref eventNum, isYesterdayEsha);
                 }
                 else if (timetable.NotFound)
                 {
@@ -145,7 +145,7 @@ namespace SalaahTimes.AppCode
             return _day;
         }
 
-        private List<XElement> CreateEvents(Event[] items, ref List<Event> displaidEvents, ref int eventNum, bool isYesterdayEsha)
+        private List<XElement> CreateEvents(Event[] items, ref List<Event> displayedEvents, ref int eventNum, bool isYesterdayEsha)
         {
             List<XElement> xEvents = new List<XElement>();
             foreach (Event item in items)
@@ -156,7 +156,7 @@ namespace SalaahTimes.AppCode
                     continue;
                 }
 
-                displaidEvents.Add(item);
+                displayedEvents.Add(item);
                 xEvents.Add(CreateEvent(item, ref eventNum));
             }
             return xEvents;
