@@ -51,7 +51,7 @@ namespace SalaahTimes.Helper
             return value;
         }
 
-        public static string GetAttributeValue(XElement xElement, string element, string atrribute)
+        public static string GetAttributeValue(XElement xElement, string element, string attribute)
         {
             if (xElement == null)
             {
@@ -65,7 +65,7 @@ namespace SalaahTimes.Helper
                 return "";
             }
 
-            XAttribute attr = innerElement.Attribute(atrribute);
+            XAttribute attr = innerElement.Attribute(attribute);
             if (attr == null)
             {
                 return "";

@@ -215,14 +215,14 @@ namespace SalaahTimes.AppCode
 
         #region Xml Parsing Helpers
 
-        public string GetAttributeValue(XElement xElement, string element, string atrribute)
+        public string GetAttributeValue(XElement xElement, string element, string attribute)
         {
-            return Common.GetAttributeValue(xElement, element, atrribute);
+            return Common.GetAttributeValue(xElement, element, attribute);
         }
 
-        public decimal? GetAttributeValueDecimal(XElement xElement, string element, string atrribute)
+        public decimal? GetAttributeValueDecimal(XElement xElement, string element, string attribute)
         {
-            string value = GetAttributeValue(xElement, element, atrribute);
+            string value = GetAttributeValue(xElement, element, attribute);
             decimal outValue;
             outValue = 0;
             if (Decimal.TryParse(value, out outValue))
@@ -233,9 +233,9 @@ namespace SalaahTimes.AppCode
             return null;
         }
 
-        public int? GetAttributeValueInt(XElement xElement, string element, string atrribute)
+        public int? GetAttributeValueInt(XElement xElement, string element, string attribute)
         {
-            string value = GetAttributeValue(xElement, element, atrribute);
+            string value = GetAttributeValue(xElement, element, attribute);
             int outValue = 0;
             if (int.TryParse(value, out outValue))
             {
