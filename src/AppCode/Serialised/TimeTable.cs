@@ -49,8 +49,8 @@ namespace SalaahTimes.AppCode.Serialised
         private DateTime Date { get; set; }
         public int Year { get { return Date.Year; } }
         public int Month { get { return Date.Month; } }
-        private string MonthName { get { return Date.ToString("MMM"); } }
-        private string MonthNameShort { get { return Date.ToString("MMMM"); } }
+        private string MonthNameShort { get { return Date.ToString("MMM"); } }
+        private string MonthName { get { return Date.ToString("MMMM"); } }
 
         public MonthYear(DateTime dateTime)
         {
@@ -66,7 +66,7 @@ namespace SalaahTimes.AppCode.Serialised
         }
         public override string ToString()
         {
-            return MonthName + " " + Year;
+            return MonthNameShort + " " + Year;
         }
     }
 }
