@@ -581,12 +581,11 @@ namespace SalaahTimes
 			{
 				int.TryParse((txt.Tag as XmlAttribute).Value, out id);
 			}
-			string str = "error";
-			var i = id;
+			string duration = "error";
 
 			var eventStart = this.DisplayedEvents.LastOrDefault(x => x.Id < id && x.IsPrayer);
-			var eventClck = this.DisplayedEvents.FirstOrDefault(x => x.Id >= id && x.IsPrayer);
-			var eventEnd = this.DisplayedEvents.FirstOrDefault(x => x.Id > eventClck.Id);
+			var eventClicked = this.DisplayedEvents.FirstOrDefault(x => x.Id >= id && x.IsPrayer);
+			var eventEnd = this.DisplayedEvents.FirstOrDefault(x => x.Id > eventClicked.Id);
 
 			bool arriveNow = false;
 			bool stillHereStart = false;
@@ -598,32 +597,32 @@ namespace SalaahTimes
 				stillHereStart = this.CurrentEvent == eventStart && this.Time > this.CurrentEvent.Jamat;
 				var startNow = stillHereStart ? this.Time : eventStart.Jamat ?? eventStart.Start;
 
-				if (eventClck != null && eventEnd != null)
+				if (eventClicked != null && eventEnd != null)
 				{
-					var end = (isJamat && eventClck.Jamat.HasValue)
-						? eventClck.Jamat.Value
+					var end = (isJamat && eventClicked.Jamat.HasValue)
+						? eventClicked.Jamat.Value
 						: eventEnd.Start.AddMinutes(eventEnd.StartSameAsJamat ? -5 : -1);
 
-					str = end.Subtract(start).ToString(@"h\:mm") + "|" + end.Subtract(startNow).ToString(@"h\:mm");
+					duration = end.Subtract(start).ToString(@"h\:mm") + "|" + end.Subtract(startNow).ToString(@"h\:mm");
 				}
 			}
 
-			if (this.Duration[i] == str)
+			if (this.Duration[id] == duration)
 			{
-				this.Duration[i] = null;
-				this.DurationInfo[i] = null;
+				this.Duration[id] = null;
+				this.DurationInfo[id] = null;
 			}
 			else
 			{
-				this.Duration[i] = str;
-				var s = arriveNow ? "Now" : eventStart?.Name + " Start";
-				var s2 = stillHereStart ? "Now" : eventStart?.Name + " Jamat";
-				var s3 = eventClck.Name + (isJamat && eventClck.Jamat.HasValue ? " Jamat" : " End");
+				this.Duration[id] = duration;
+				var fromStart = arriveNow ? "Now" : eventStart?.Name + " Start";
+				var fromJamat = stillHereStart ? "Now" : eventStart?.Name + " Jamat";
+				var to = eventClicked.Name + (isJamat && eventClicked.Jamat.HasValue ? " Jamat" : " End");
 
-				this.DurationInfo[i] = eventStart == null ? null : string.Format(
-					"From " + s + " to " + s3 +
+				this.DurationInfo[id] = eventStart == null ? null : (
+					"From " + fromStart + " to " + to +
 					" | " +
-					"From " + s2 + " to " + s3);
+					"From " + fromJamat + " to " + to);
 			}
 			this.OnPropertyChanged("Duration");
 			this.OnPropertyChanged("DurationInfo");
