@@ -18,7 +18,7 @@ namespace SalaahTimes
 	{
 		#region Constantes
 		public const string VERSION = "0.997b";
-		public const string My_DOCUMENT_SPECIFIER = "{doc}";
+		public const string MY_DOCUMENT_SPECIFIER = "{doc}";
 		#endregion
 		private static List<string> Log = new List<string>();
 
@@ -146,7 +146,7 @@ namespace SalaahTimes
 
 			MainWindow.Instance = this;
 
-			this.gdHeader.ToolTip = this.Title + ": Version 0.997b";
+			this.gdHeader.ToolTip = this.Title + ": Version " + MainWindow.VERSION;
 
 			MainWindow.LogPrefix = "";
 			LogIt("Init");
@@ -188,7 +188,7 @@ namespace SalaahTimes
 		{
 			String timeTableDirectory = Properties.Settings.Default.TimeTableDirectory;
 			var path = String.Format(@"{0}{1}\{2}.xml",
-				timeTableDirectory.Replace(MainWindow.My_DOCUMENT_SPECIFIER, Environment.GetFolderPath(Environment.SpecialFolder.Personal)),
+				timeTableDirectory.Replace(MainWindow.MY_DOCUMENT_SPECIFIER, Environment.GetFolderPath(Environment.SpecialFolder.Personal)),
 				date.Year,
 				date.ToString("MMMyy"));
 			var file = preProcessTimeTable.LoadAndValidateTimeTableXml(path);
