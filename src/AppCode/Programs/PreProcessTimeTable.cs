@@ -83,7 +83,7 @@ namespace SalaahTimes.AppCode
                     AddEvent(xEvent, day);
                 }
             }
-            PrintEpisodeDebugInfo(masjids);
+            PrintDebugInfo(masjids);
         }
 
         private Masjid GetMasjid(Dictionary<string, Masjid> masjids, XElement root)
@@ -127,7 +127,7 @@ namespace SalaahTimes.AppCode
             int yearH = GetAttributeValueInt(root, "", "yearH").Value;
             MonthYear monthYear = new MonthYear(year, monthName);
 
-            string timetableId = new MonthYear(year, monthName).ToString();
+            string timetableId = monthYear.ToString();
             if (masjid.TimeTables == null)
             {
                 masjid.TimeTables = new Dictionary<string, TimeTable>();
@@ -239,14 +239,14 @@ namespace SalaahTimes.AppCode
             int outValue = 0;
             if (int.TryParse(value, out outValue))
             {
-                return (int?)outValue;
+                return outValue;
             }
 
             return null;
         }
         #endregion
 
-        private void PrintEpisodeDebugInfo(Dictionary<string, Masjid> masjids)
+        private void PrintDebugInfo(Dictionary<string, Masjid> masjids)
         {
         }
     }

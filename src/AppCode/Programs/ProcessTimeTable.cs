@@ -15,7 +15,7 @@ namespace SalaahTimes.AppCode
         {
         }
 
-        internal XDocument Refresh(Dictionary<string, Masjid> Masjids, string masjidId, DateTime date,
+        internal XDocument Refresh(Dictionary<string, Masjid> masjids, string masjidId, DateTime date,
             ref Day currentDay, ref List<Event> displayedEvents)
         {
             XDocument prayerTimes = CreateEvents(date, ref currentDay, ref displayedEvents);
@@ -37,7 +37,7 @@ namespace SalaahTimes.AppCode
                 xmlTextReader = new XmlTextReader(new System.IO.StringReader(prayers.ToString()));
                 xmlTextReader.XmlResolver = new XmlUrlResolver();
                 xmlValidatingReader = XmlReader.Create(xmlTextReader, xmlReaderSettings);
-                XDocument xDocument = XDocument.Load(xmlValidatingReader);
+                XDocument.Load(xmlValidatingReader);
             }
             catch (Exception ex)
             {
@@ -164,8 +164,8 @@ namespace SalaahTimes.AppCode
 
         private XElement CreateEvent(Event item, ref int eventNum)
         {
-            XElement pstart = CreateTime(item, "Start", item.Start);
-            XElement pjammat = item.Jamat == null ? null : CreateTime(item, "Jamat", item.Jamat.Value);
+            XElement xStart = CreateTime(item, "Start", item.Start);
+            XElement xJamat = item.Jamat == null ? null : CreateTime(item, "Jamat", item.Jamat.Value);
 
             item.Id = eventNum;
             eventNum = eventNum + 1;
@@ -173,8 +173,8 @@ namespace SalaahTimes.AppCode
                                     new XAttribute("Name", item.Name),
                                     new XAttribute("Id", item.Id),
                                     item.StartSameAsJamat ? new XAttribute("StartSameAsJamat", "Yes") : null,
-                                    pstart,
-                                    pjammat
+                                    xStart,
+                                    xJamat
                                 );
         }
 

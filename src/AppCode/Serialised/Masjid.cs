@@ -22,9 +22,9 @@ namespace SalaahTimes.AppCode.Serialised
 		public String Frequency { get; set; }
 		public Dictionary<String, TimeTable> TimeTables { get; set; }
 
-		public Masjid(String Id)
+		public Masjid(String id)
 		{
-			MasjidId = Id;
+			MasjidId = id;
 		}
 
 		public static String GetMasjidId(String name, String postCode)

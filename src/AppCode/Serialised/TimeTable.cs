@@ -7,7 +7,7 @@ namespace SalaahTimes.AppCode.Serialised
     public class Day
     {
         public DateTime Date { get; set; }
-        public Dictionary<Enums.EventTypes, AppCode.Serialised.Event> Events { get; set; }
+        public Dictionary<Enums.EventTypes, Event> Events { get; set; }
         public Day(DateTime date)
         {
             Date = date;
